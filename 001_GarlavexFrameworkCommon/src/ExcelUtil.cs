@@ -682,7 +682,7 @@ namespace Garlavex.Framework.Common
                 case "Percent":
                     // Unparsable values count as 0. The number is rounded to two places but not
                     // multiplied, so 12.345 gives "12.35%", not 1234.5%.
-                    formatValue = string.Format("{0}%", Math.Round(ConvertUtil.ToDecimal(value, 0), 2));
+                    formatValue = string.Format("{0}%", Math.Round(ConvertUtil.ToDecimal(value, 0), 2, MidpointRounding.AwayFromZero));
                     break;
                 default:
                     result = false;
