@@ -2,6 +2,7 @@ using System.Linq;
 using System.IO;
 using MySql.Data.MySqlClient;
 using DALLALIN.RMS.Infrastructure;
+using Garlavex.Framework.Common;
 
 namespace POSUpdater.OffLine
 {
@@ -24,7 +25,7 @@ namespace POSUpdater.OffLine
         {
             string sql = @"select `value` from system_config where `key` = 'db_use_version'";
             // Yields an empty string when the config key has no row.
-            return TryConvertUtil.ToString(MySqlHelper.ExecuteScalar(GetLocalHostConntectionString(), sql), string.Empty);
+            return ConvertUtil.ToString(MySqlHelper.ExecuteScalar(GetLocalHostConntectionString(), sql), string.Empty);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.IO;
@@ -19,7 +19,7 @@ namespace POSUpdater.OffLine
             {
                 using (ZipOutputStream s = new ZipOutputStream(fileStream))
                 {
-                    PDW.RMS.Infrastructure.LogUtil.Info("压缩多层目录");
+                    DALLALIN.RMS.Infrastructure.LogUtil.Info("压缩多层目录");
                     ZipSetp(strDirectory, s, "", except.TrimEnd('\\'));
                 }
             }
@@ -33,7 +33,7 @@ namespace POSUpdater.OffLine
         /// <param name="parentPath">该目录的父级目录.</param>
         private static void ZipSetp(string strDirectory, ZipOutputStream s, string parentPath, string except)
         {
-            PDW.RMS.Infrastructure.LogUtil.Info("递归遍历目录" + strDirectory);
+            DALLALIN.RMS.Infrastructure.LogUtil.Info("递归遍历目录" + strDirectory);
             if (strDirectory[strDirectory.Length - 1] != Path.DirectorySeparatorChar)
             {
                 strDirectory += Path.DirectorySeparatorChar;
@@ -109,7 +109,7 @@ namespace POSUpdater.OffLine
         /// <param name="overWrite">是否覆盖已存在的文件.</param>
         public static void UnZip(string zipedFile, string directory, bool overWrite)
         {
-            PDW.RMS.Infrastructure.LogUtil.Info("解压缩一个 zip 文件" + zipedFile);
+            DALLALIN.RMS.Infrastructure.LogUtil.Info("解压缩一个 zip 文件" + zipedFile);
             using (ZipInputStream s = new ZipInputStream(File.OpenRead(zipedFile)))
             {
                 ZipEntry theEntry;
@@ -136,7 +136,7 @@ namespace POSUpdater.OffLine
                         // logged and skipped rather than written.
                         if (!IsInsideDirectory(directory, fileName))
                         {
-                            PDW.RMS.Infrastructure.LogUtil.Warn("跳过解压目录之外的条目：" + pathToZip);
+                            DALLALIN.RMS.Infrastructure.LogUtil.Warn("跳过解压目录之外的条目：" + pathToZip);
                             continue;
                         }
 
@@ -174,7 +174,7 @@ namespace POSUpdater.OffLine
                     }
                     else if (!IsInsideDirectory(directory, Path.Combine(directory, pathToZip)))
                     {
-                        PDW.RMS.Infrastructure.LogUtil.Warn("跳过解压目录之外的条目：" + pathToZip);
+                        DALLALIN.RMS.Infrastructure.LogUtil.Warn("跳过解压目录之外的条目：" + pathToZip);
                     }
                     else if (!Directory.Exists(Path.Combine(directory, pathToZip)))
                     {
