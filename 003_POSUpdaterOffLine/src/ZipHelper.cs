@@ -20,7 +20,7 @@ namespace POSUpdater.OffLine
                 using (ZipOutputStream s = new ZipOutputStream(fileStream))
                 {
                     DALLALIN.RMS.Infrastructure.LogUtil.Info("压缩多层目录");
-                    ZipSetp(strDirectory, s, "", except.TrimEnd('\\'));
+                    ZipSetp(strDirectory, s, "", except.TrimEnd(Path.DirectorySeparatorChar));
                 }
             }
         }
@@ -41,15 +41,15 @@ namespace POSUpdater.OffLine
             Crc32 crc32 = new Crc32();
 
             // Entries come back as full paths under strDirectory, so they are compared whole
-            // against the excluded paths below and cut at the last backslash to build entry names.
+            // against the excluded paths below and cut at the last separator to build entry names.
             string[] filenames = Directory.GetFileSystemEntries(strDirectory);
             foreach (string file in filenames)// 遍历所有的文件和目录
             {
                 // Only an exact full-path match is skipped: except must be given without a
-                // trailing backslash (the caller trims it) and the updater folder must match
-                // BaseDirectory with its trailing backslash removed.
+                // trailing separator (the caller trims it) and the updater folder must match
+                // BaseDirectory with its trailing separator removed.
                 if (file.Equals(Path.Combine(except, "MySql"))
-                    || file.Equals(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\'))
+                    || file.Equals(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar))
                     || file.Equals(Path.Combine(except, "ServiceUpgrate")))
                 {
                     continue;
@@ -59,17 +59,17 @@ namespace POSUpdater.OffLine
                     // 空目录  
                     if (Directory.GetFileSystemEntries(file).Length == 0)
                     {
-                        // An empty folder gets its own entry ending in a backslash, since a folder
+                        // An empty folder gets its own entry ending in a separator, since a folder
                         // with no files would otherwise leave nothing in the archive.
-                        ZipEntry entry = new ZipEntry((parentPath + file.Substring(file.LastIndexOf("\\") + 1) + "\\"));
+                        ZipEntry entry = new ZipEntry((parentPath + file.Substring(file.LastIndexOf(Path.DirectorySeparatorChar) + 1) + Path.DirectorySeparatorChar));
                         s.PutNextEntry(entry);
                     }
                     else
                     {
                         string pPath = parentPath;
-                        pPath += file.Substring(file.LastIndexOf("\\") + 1);
-                        pPath += "\\";
-                        // pPath carries the relative prefix, e.g. "Bin\Plugins\", so nested files
+                        pPath += file.Substring(file.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                        pPath += Path.DirectorySeparatorChar;
+                        // pPath carries the relative prefix, e.g. "Bin/Plugins/", so nested files
                         // keep their folder in the entry name.
                         ZipSetp(file, s, pPath, except);
                     }
@@ -83,7 +83,7 @@ namespace POSUpdater.OffLine
                         // PutNextEntry; a single Read is taken to fill the buffer.
                         byte[] buffer = new byte[fs.Length];
                         fs.Read(buffer, 0, buffer.Length);
-                        ZipEntry entry = new ZipEntry(parentPath + file.Substring(file.LastIndexOf("\\") + 1));
+                        ZipEntry entry = new ZipEntry(parentPath + file.Substring(file.LastIndexOf(Path.DirectorySeparatorChar) + 1));
 
                         // The entry time is the packing time, not the file's own modification
                         // time.
