@@ -41,7 +41,7 @@ namespace Garlavex.Tests
             }
         }
 
-        (TransactionManager, DataManager, DataManager) StartWithInserts()
+        TransactionManager StartWithInserts()
         {
             var a = new DataManager(Server + ";database=" + _a);
             var b = new DataManager(Server + ";database=" + _b);
@@ -51,13 +51,13 @@ namespace Garlavex.Tests
             tm.XAStart();
             a.IData.ExecuteNonQuery("insert into t values (1)");
             b.IData.ExecuteNonQuery("insert into t values (2)");
-            return (tm, a, b);
+            return tm;
         }
 
         [Fact]
         public void CommitMakesBothRowsVisible()
         {
-            var (tm, _, _) = StartWithInserts();
+            var tm = StartWithInserts();
             Assert.Equal(0, Rows());
             tm.XACommit();
             Assert.Equal(2, Rows());
@@ -67,7 +67,7 @@ namespace Garlavex.Tests
         [Fact]
         public void RollbackLeavesNoRow()
         {
-            var (tm, _, _) = StartWithInserts();
+            var tm = StartWithInserts();
             tm.XARollback();
             Assert.Equal(0, Rows());
             Assert.Equal(0, Prepared());
@@ -76,7 +76,7 @@ namespace Garlavex.Tests
         [Fact]
         public void RollbackAfterFailedCommitUndoesTheOtherBranch()
         {
-            var (tm, _, _) = StartWithInserts();
+            var tm = StartWithInserts();
             long session = Scalar("select id from information_schema.processlist where db = '" + _b + "'");
             MySqlHelper.ExecuteNonQuery(Server, "kill " + session);
 

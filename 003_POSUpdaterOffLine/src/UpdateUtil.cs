@@ -51,7 +51,7 @@ namespace POSUpdater.OffLine
         /// <param name="progress">开始处理每个升级包时调用</param>
         public static bool Upgrade(string updateFileDir, string destination, string except, Action<UpgradeInfo> progress)
         {
-            if (string.IsNullOrWhiteSpace(updateFileDir) || !Directory.Exists(updateFileDir))
+            if (!Directory.Exists(updateFileDir))
             {
                 return false;
             }
