@@ -40,8 +40,9 @@ namespace Garlavex.Tests
             dt.Columns.Add("Name", typeof(string));
             dt.Columns.Add("Qty", typeof(int));
             dt.Columns.Add("Rate", typeof(decimal));
-            dt.Rows.Add("1", "苹果", 3, 12.345m);
-            dt.Rows.Add("0", DBNull.Value, 5, 1m);
+            dt.Columns.Add("Day", typeof(DateTime));
+            dt.Rows.Add("1", "苹果", 3, 12.345m, new DateTime(2026, 3, 1));
+            dt.Rows.Add("0", DBNull.Value, 5, 1m, DBNull.Value);
             return dt;
         }
 
@@ -49,10 +50,12 @@ namespace Garlavex.Tests
         public void DataTableExportWritesTitleCaptionsNumbersAndFormats()
         {
             var formats = new Dictionary<string, string> { { "Paid", "Bool" }, { "Rate", "Percent" } };
-            var sheet = Read(ExcelUtil.Export(Table(), "销售", new Dictionary<string, string>(), Columns(), new Dictionary<string, int>(), formats));
+            var columns = Columns();
+            columns.Add("Day", "日期");
+            var sheet = Read(ExcelUtil.Export(Table(), "销售", new Dictionary<string, string>(), columns, new Dictionary<string, int>(), formats));
 
             Assert.Equal("销售", sheet.GetRow(0).GetCell(0).StringCellValue);
-            Assert.True(Merged(sheet, 0, 0, 3));
+            Assert.True(Merged(sheet, 0, 0, 4));
             Assert.Equal(new[] { "名称", "数量", "比例", "已付" }, new[] { 0, 1, 2, 3 }.Select(i => sheet.GetRow(1).GetCell(i).StringCellValue));
 
             var row = sheet.GetRow(2);
@@ -63,6 +66,33 @@ namespace Garlavex.Tests
             Assert.Equal("√", row.GetCell(3).StringCellValue);
             Assert.Equal("", sheet.GetRow(3).GetCell(0).StringCellValue);
             Assert.Equal("", sheet.GetRow(3).GetCell(3).StringCellValue);
+            Assert.Equal(new DateTime(2026, 3, 1), row.GetCell(4).DateCellValue);
+            // An empty date is left blank, not written as a date before 1900.
+            Assert.Equal(CellType.Blank, sheet.GetRow(3).GetCell(4).CellType);
+        }
+
+        [Fact]
+        public void ExportsOnSeveralThreadsAtOnceEachKeepTheirOwnStyles()
+        {
+            var dt = Table();
+            // Styles shared across threads would keep being made anew for the other workbook, until
+            // one holds more than .xls allows.
+            for (int i = 0; i < 3000; i++) dt.Rows.Add("1", "梨", i, 1m, DateTime.Today);
+            var errors = new System.Collections.Concurrent.ConcurrentBag<Exception>();
+            var threads = Enumerable.Range(0, 4).Select(_ => new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 5; i++) Read(ExcelUtil.Export(dt, "销售", Columns()));
+                }
+                catch (Exception ex)
+                {
+                    errors.Add(ex);
+                }
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+            Assert.Empty(errors);
         }
 
         [Fact]
@@ -91,6 +121,13 @@ namespace Garlavex.Tests
             Assert.True(Merged(sheet, 0, 0, 0));
             Assert.Equal("数值", sheet.GetRow(0).GetCell(1).StringCellValue);
             Assert.True(Merged(sheet, 0, 1, 2));
+            Assert.Equal("比例", sheet.GetRow(1).GetCell(2).StringCellValue);
+
+            // An ungrouped column between two columns of one group splits it in two.
+            groups = new Dictionary<string, string> { { "Name", "商品" }, { "Qty", "" }, { "Rate", "商品" } };
+            sheet = Read(ExcelUtil.Export(Table(), "", groups, columns));
+            Assert.Equal(new[] { "商品", "数量", "商品" }, new[] { 0, 1, 2 }.Select(i => sheet.GetRow(0).GetCell(i).StringCellValue));
+            Assert.True(Merged(sheet, 0, 1, 1));
             Assert.Equal("比例", sheet.GetRow(1).GetCell(2).StringCellValue);
         }
 

@@ -20,14 +20,15 @@ namespace Garlavex.Framework.Common
     {
         /// <summary>
         /// Cached styles are shared across calls and reused only while they belong to the workbook
-        /// being built; a new workbook gets fresh styles through IsBelongTo.
+        /// being built; a new workbook gets fresh styles through IsBelongTo. Each thread keeps its
+        /// own, so exports running at the same time do not take each other's styles.
         /// </summary>
-        private static HSSFCellStyle _TitleCellStyle;
-        private static HSSFCellStyle _HeadCellStyle;
-        private static HSSFCellStyle _StrCellStyle;
-        private static HSSFCellStyle _DateCellStyle;
-        private static HSSFCellStyle _NumberCellStyle;
-        private static HSSFCellStyle _DecimalCellStyle;
+        [ThreadStatic] private static HSSFCellStyle _TitleCellStyle;
+        [ThreadStatic] private static HSSFCellStyle _HeadCellStyle;
+        [ThreadStatic] private static HSSFCellStyle _StrCellStyle;
+        [ThreadStatic] private static HSSFCellStyle _DateCellStyle;
+        [ThreadStatic] private static HSSFCellStyle _NumberCellStyle;
+        [ThreadStatic] private static HSSFCellStyle _DecimalCellStyle;
 
         public static MemoryStream Export(object dataSource, string strHeaderText, Dictionary<string, string> dcColumnInfo)
         {
@@ -288,18 +289,24 @@ namespace Garlavex.Framework.Common
         /// <param name="customStyle">自定义的单元格格式</param>
         private static void SetCellValue(HSSFWorkbook workbook, HSSFCell cell, string type, string value, HSSFCellStyle customStyle)
         {
-            // With a custom style all four variables hold the same object, so the alignment lines
-            // below overwrite each other and Right is left in place. Because these styles are
-            // shared, the change also reaches every other cell using them.
+            // With a custom style all four variables hold the same object, shared by the whole
+            // column, so it is aligned once by the column's type: numbers right, the rest left.
             HSSFCellStyle StrCellStyle = customStyle == null ? GetStrCellStyle(workbook) : customStyle;
             HSSFCellStyle NumberCellStyle = customStyle == null ? GetNumberCellStyle(workbook) : customStyle;
             HSSFCellStyle DateCellStyle = customStyle == null ? GetDateCellStyle(workbook) : customStyle;
             HSSFCellStyle DecimalCellStyle = customStyle == null ? GetDecimalCellStyle(workbook) : customStyle;
 
-            StrCellStyle.Alignment = HorizontalAlignment.Left;
-            NumberCellStyle.Alignment = HorizontalAlignment.Right;
-            DateCellStyle.Alignment = HorizontalAlignment.Left;
-            DecimalCellStyle.Alignment = HorizontalAlignment.Right;
+            if (customStyle == null)
+            {
+                StrCellStyle.Alignment = HorizontalAlignment.Left;
+                NumberCellStyle.Alignment = HorizontalAlignment.Right;
+                DateCellStyle.Alignment = HorizontalAlignment.Left;
+                DecimalCellStyle.Alignment = HorizontalAlignment.Right;
+            }
+            else
+            {
+                customStyle.Alignment = new[] { "Int16", "Int32", "Int64", "Byte", "Decimal", "Double" }.Contains(type) ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+            }
 
             string formatValue = string.Empty;
 
@@ -325,8 +332,8 @@ namespace Garlavex.Framework.Common
                     break;
                 case "DateTime":
                     DateTime dateV;
-                    DateTime.TryParse(value, out dateV);
-                    cell.SetCellValue(dateV);
+                    // An empty or unparsable value leaves the cell blank.
+                    if (DateTime.TryParse(value, out dateV)) cell.SetCellValue(dateV);
                     cell.CellStyle = DateCellStyle;
                     break;
                 case "Boolean":
@@ -403,25 +410,28 @@ namespace Garlavex.Framework.Common
             HSSFCellStyle headStyle = GetHeadCellStyle(workbook);
             int cellIndex2 = 0;
 
-            // Groups are counted by name, so columns of one group merge correctly only if they are
-            // adjacent in dictionary order; their count is the merge width. An ungrouped column is
-            // keyed by its own key and later merged downwards in AddColumn.
+            // Each run of adjacent columns of one group, in dictionary order, is keyed by its first
+            // column's key; its count is the merge width. An ungrouped column is keyed by its own
+            // key and later merged downwards in AddColumn.
             Dictionary<string, int> dcGroup = new Dictionary<string, int>();
+            string runKey = null;
             foreach (var column in dcColumnInfo)
             {
                 if (!string.IsNullOrEmpty(column.Value))
                 {
-                    if (dcGroup.ContainsKey(column.Value))
+                    if (runKey != null && dcColumnInfo[runKey] == column.Value)
                     {
-                        dcGroup[column.Value] += 1;
+                        dcGroup[runKey] += 1;
                     }
                     else
                     {
-                        dcGroup[column.Value] = 1;
+                        runKey = column.Key;
+                        dcGroup[runKey] = 1;
                     }
                 }
                 else
                 {
+                    runKey = column.Key;
                     dcGroup[column.Key] = 1;
                     listMergeCol.Add(column.Key);
                 }
@@ -431,12 +441,11 @@ namespace Garlavex.Framework.Common
             {
                 ICell cell = inHeaderRow.CreateCell(cellIndex2);
                 cell.CellStyle = headStyle;
-                // Group cells one column wide get no caption, and a column keyed into dcGroup by
-                // itself is filled from below. Likewise, a named group with only one column leaves
-                // a blank cell above.
+                // An ungrouped column's cell is filled from below; a group one column wide gets its
+                // caption but no merge.
+                if (!listMergeCol.Contains(group.Key)) cell.SetCellValue(dcColumnInfo[group.Key]);
                 if (group.Value != 1)
                 {
-                    cell.SetCellValue(group.Key);
                     sheet.AddMergedRegion(new CellRangeAddress(rowIndex, rowIndex, cellIndex2, cellIndex2 + group.Value - 1));
                 }
                 cellIndex2 = cellIndex2 + group.Value;
@@ -473,10 +482,13 @@ namespace Garlavex.Framework.Common
 
                 //Excel列表头自适应
                 int length = Encoding.GetEncoding(936).GetBytes(column.Value).Length;
-                // Sets the width to twice the byte length, in 1/256 of a character, overwriting
-                // any earlier width. For example, a 4-byte caption gives 2048, which is 8
+                // Twice the byte length, in 1/256 of a character; a column whose width an earlier
+                // grid set is only widened. For example, a 4-byte caption gives 2048, which is 8
                 // characters.
-                sheet.SetColumnWidth(cellIndex, length * 2 * 256);
+                if (sheet.Sheet.ColumnInfos.FindColumnInfo(cellIndex) == null || length * 2 * 256 > sheet.GetColumnWidth(cellIndex))
+                {
+                    sheet.SetColumnWidth(cellIndex, length * 2 * 256);
+                }
                 cellIndex++;
             }
         }
