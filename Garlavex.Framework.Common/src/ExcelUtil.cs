@@ -14,7 +14,7 @@ using System.Collections.Generic;
 namespace Garlavex.Framework.Common
 {
     /// <summary>
-    /// Excel操作工时类
+    /// Excel操作工具类
     /// </summary>
     public class ExcelUtil
     {
@@ -247,24 +247,24 @@ namespace Garlavex.Framework.Common
 
                     // A property missing here throws, so the type lookup below always finds a
                     // match for keys that reach it.
-                    object o = type.InvokeMember(key, BindingFlags.GetProperty, null, item, null);
+                    object value = type.InvokeMember(key, BindingFlags.GetProperty, null, item, null);
 
-                    string t = "";
+                    string typeName = "";
                     foreach (PropertyInfo pi in type.GetProperties())
                     {
                         if (pi.Name == key)
                         {
                             // The type name picks the cell type in SetCellValue; a Nullable
                             // property reports "Nullable`1" and so falls to text.
-                            t = pi.PropertyType.Name;
+                            typeName = pi.PropertyType.Name;
                             break;
                         }
                     }
-                    string strValue = o == null ? string.Empty : o.ToString();
+                    string strValue = value == null ? string.Empty : value.ToString();
 
                     HSSFCellStyle style = dcStyle.ContainsKey(key) ? dcStyle[key] : null;
 
-                    SetCellValue(workbook, newCell, t, strValue, style);
+                    SetCellValue(workbook, newCell, typeName, strValue, style);
 
                     int length = Encoding.GetEncoding(936).GetBytes(strValue).Length;
                     arrColWidth[cellIndex] = (length > arrColWidth[cellIndex] ? length : arrColWidth[cellIndex]);
@@ -349,7 +349,7 @@ namespace Garlavex.Framework.Common
                     long intV = 0;
                     long.TryParse(value, out intV);
                     // Stored as double, so Int64 values above 2^53 lose precision.
-                    cell.SetCellValue((double)intV);
+                    cell.SetCellValue(intV);
                     cell.CellStyle = NumberCellStyle;
                     break;
                 case "Decimal":
@@ -408,7 +408,7 @@ namespace Garlavex.Framework.Common
 
             HSSFRow inHeaderRow = (HSSFRow)sheet.CreateRow(rowIndex);
             HSSFCellStyle headStyle = GetHeadCellStyle(workbook);
-            int cellIndex2 = 0;
+            int cellIndex = 0;
 
             // Each run of adjacent columns of one group, in dictionary order, is keyed by its first
             // column's key; its count is the merge width. An ungrouped column is keyed by its own
@@ -439,16 +439,16 @@ namespace Garlavex.Framework.Common
 
             foreach (var group in dcGroup)
             {
-                ICell cell = inHeaderRow.CreateCell(cellIndex2);
+                ICell cell = inHeaderRow.CreateCell(cellIndex);
                 cell.CellStyle = headStyle;
                 // An ungrouped column's cell is filled from below; a group one column wide gets its
                 // caption but no merge.
                 if (!listMergeCol.Contains(group.Key)) cell.SetCellValue(dcColumnInfo[group.Key]);
                 if (group.Value != 1)
                 {
-                    sheet.AddMergedRegion(new CellRangeAddress(rowIndex, rowIndex, cellIndex2, cellIndex2 + group.Value - 1));
+                    sheet.AddMergedRegion(new CellRangeAddress(rowIndex, rowIndex, cellIndex, cellIndex + group.Value - 1));
                 }
-                cellIndex2 = cellIndex2 + group.Value;
+                cellIndex = cellIndex + group.Value;
             }
 
             rowIndex = rowIndex + 1;
@@ -654,10 +654,10 @@ namespace Garlavex.Framework.Common
 
             DataStyle.Alignment = horizontal;
             DataStyle.VerticalAlignment = VerticalAlignment.Center;
-            HSSFFont HeadStyleFont = (HSSFFont)workbook.CreateFont();
-            HeadStyleFont.FontHeightInPoints = fontSize;
-            HeadStyleFont.Boldweight = fontWeight;
-            DataStyle.SetFont(HeadStyleFont);
+            HSSFFont font = (HSSFFont)workbook.CreateFont();
+            font.FontHeightInPoints = fontSize;
+            font.Boldweight = fontWeight;
+            DataStyle.SetFont(font);
 
             return DataStyle;
         }
