@@ -79,7 +79,7 @@ namespace Garlavex.Framework.DataAccess
                     // already finished, so no XA statement is sent.
                     if (transactionCommand.Step != null )
                     {
-                        if (transactionCommand.Step == 0 && transactionCommand.Step != null)
+                        if (transactionCommand.Step == 0)
                         {
                             // The branch is still in the started phase, so it has to be ended and
                             // prepared before XA ROLLBACK applies to it.
@@ -87,7 +87,7 @@ namespace Garlavex.Framework.DataAccess
                         , transactionCommand.XID));
 
                         }
-                        else if (transactionCommand.Step == 1 && transactionCommand.Step != null)
+                        else if (transactionCommand.Step == 1)
                         {
                             // The branch has ended but is not yet prepared; one PREPARE brings it
                             // to the point where it can be rolled back.
@@ -95,7 +95,7 @@ namespace Garlavex.Framework.DataAccess
        , transactionCommand.XID));
 
                         }
-                        else if (transactionCommand.Step == 2 && transactionCommand.Step != null)
+                        else if (transactionCommand.Step == 2)
                         {
                             transactionCommand.DM.IData.ExecuteNonQuery(string.Format("XA ROLLBACK 'Qmx{0}';",
                                 transactionCommand.XID));
