@@ -52,15 +52,15 @@ namespace Garlavex.Tests
             {
                 Registry.LocalMachine.DeleteSubKeyTree(ServiceKey, false);
                 Assert.Equal("", UpdateUtil.GetServicePath());
-                Assert.Equal("", RMSDbUtil.GetLocalHostConntectionString());
+                Assert.Equal("", RMSDbUtil.GetLocalHostConnectionString());
 
                 Registry.LocalMachine.CreateSubKey(ServiceKey).SetValue("ImagePath", "\"" + Path.Combine(folder, "Service.exe") + "\" -service");
                 Assert.Equal(folder, UpdateUtil.GetServicePath());
 
-                Assert.Equal("", RMSDbUtil.GetLocalHostConntectionString());
+                Assert.Equal("", RMSDbUtil.GetLocalHostConnectionString());
                 string config = Path.Combine(folder, "Data", "Settings.config");
                 Write(config, "<Settings><DBConnectionString>");
-                Assert.Equal("", RMSDbUtil.GetLocalHostConntectionString());
+                Assert.Equal("", RMSDbUtil.GetLocalHostConnectionString());
 
                 MySqlHelper.ExecuteNonQuery(TransactionManagerTests.Server, "create database " + db
                     + "; create table " + db + ".system_config (`key` varchar(64), `value` varchar(64))"

@@ -36,7 +36,7 @@ namespace POSUpdater.OffLine
                     DALLALIN.RMS.Infrastructure.LogUtil.Info("复制文件：" + file.FullName + "到" + Path.Combine(to.FullName, file.Name));
                     File.Copy(file.FullName, Path.Combine(to.FullName, file.Name), true);
                 }
-                catch (System.IO.IOException)
+                catch (IOException)
                 {
                     DALLALIN.RMS.Infrastructure.LogUtil.Warn("目标文件" + file.Name + "正在被使用，使用更名替换");
                     // A locked target can often still be renamed though not overwritten, so it is

@@ -25,14 +25,14 @@ namespace POSUpdater.OffLine
         {
             string sql = @"select `value` from system_config where `key` = 'db_use_version'";
             // Yields an empty string when the config key has no row.
-            return ConvertUtil.ToString(MySqlHelper.ExecuteScalar(GetLocalHostConntectionString(), sql), string.Empty);
+            return ConvertUtil.ToString(MySqlHelper.ExecuteScalar(GetLocalHostConnectionString(), sql), string.Empty);
         }
 
         /// <summary>
         /// 获取门店中心本地数据库连接地址
         /// </summary>
         /// <returns></returns>
-        public static string GetLocalHostConntectionString()
+        public static string GetLocalHostConnectionString()
         {
             if (string.IsNullOrWhiteSpace(_connectionString))
             {

@@ -20,7 +20,7 @@ namespace POSUpdater.OffLine
                 using (ZipOutputStream s = new ZipOutputStream(fileStream))
                 {
                     DALLALIN.RMS.Infrastructure.LogUtil.Info("压缩多层目录");
-                    ZipSetp(strDirectory, s, "", except.TrimEnd(Path.DirectorySeparatorChar));
+                    ZipStep(strDirectory, s, "", except.TrimEnd(Path.DirectorySeparatorChar));
                 }
             }
         }
@@ -31,7 +31,7 @@ namespace POSUpdater.OffLine
         /// <param name="strDirectory">The STR directory.</param>
         /// <param name="s">The ZipOutputStream Object.</param>
         /// <param name="parentPath">该目录的父级目录.</param>
-        private static void ZipSetp(string strDirectory, ZipOutputStream s, string parentPath, string except)
+        private static void ZipStep(string strDirectory, ZipOutputStream s, string parentPath, string except)
         {
             DALLALIN.RMS.Infrastructure.LogUtil.Info("递归遍历目录" + strDirectory);
             if (strDirectory[strDirectory.Length - 1] != Path.DirectorySeparatorChar)
@@ -61,7 +61,7 @@ namespace POSUpdater.OffLine
                     {
                         // An empty folder gets its own entry ending in a separator, since a folder
                         // with no files would otherwise leave nothing in the archive.
-                        ZipEntry entry = new ZipEntry((parentPath + file.Substring(file.LastIndexOf(Path.DirectorySeparatorChar) + 1) + Path.DirectorySeparatorChar));
+                        ZipEntry entry = new ZipEntry(parentPath + file.Substring(file.LastIndexOf(Path.DirectorySeparatorChar) + 1) + Path.DirectorySeparatorChar);
                         s.PutNextEntry(entry);
                     }
                     else
@@ -71,7 +71,7 @@ namespace POSUpdater.OffLine
                         pPath += Path.DirectorySeparatorChar;
                         // pPath carries the relative prefix, e.g. "Bin/Plugins/", so nested files
                         // keep their folder in the entry name.
-                        ZipSetp(file, s, pPath, except);
+                        ZipStep(file, s, pPath, except);
                     }
                 }
                 else // 否则直接压缩文件
@@ -116,8 +116,7 @@ namespace POSUpdater.OffLine
                 while ((theEntry = s.GetNextEntry()) != null)
                 {
                     string directoryName = "";
-                    string pathToZip = "";
-                    pathToZip = theEntry.Name;
+                    string pathToZip = theEntry.Name;
                     string fileName = Path.GetFileName(pathToZip);
                     // 如果解压到的目录不存在，则创建完整目录
                     if (!Directory.Exists(directory))
@@ -152,7 +151,7 @@ namespace POSUpdater.OffLine
                             using (FileStream streamWriter = File.Create(fileName))
                             {
                                 int size = 2048;
-                                byte[] data = new byte[2048];
+                                byte[] data = new byte[size];
                                 while (true)
                                 {
                                     // Read returns 0 at the end of the current entry, not the end
