@@ -41,17 +41,17 @@ namespace Garlavex.Framework.Common
         {
             // FileMode.Create overwrites an existing file, truncating it, or creates a new one.
             FileStream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
-            BinaryWriter br = new BinaryWriter(stream);
+            BinaryWriter bw = new BinaryWriter(stream);
             try
             {
-                br.Write(fileContent);
+                bw.Write(fileContent);
             }
             finally
             {
-                br.Flush();
-                br.Close();
+                bw.Flush();
+                bw.Close();
                 stream.Close();
-                br = null;
+                bw = null;
                 stream = null;
             }
         }
