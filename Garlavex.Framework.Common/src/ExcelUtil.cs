@@ -30,6 +30,11 @@ namespace Garlavex.Framework.Common
         [ThreadStatic] private static HSSFCellStyle _NumberCellStyle;
         [ThreadStatic] private static HSSFCellStyle _DecimalCellStyle;
 
+        /// <summary>
+        /// Column types written as numbers; a custom style on such a column is aligned right.
+        /// </summary>
+        private static readonly string[] NumericTypes = { "Int16", "Int32", "Int64", "Byte", "Decimal", "Double" };
+
         public static MemoryStream Export(object dataSource, string strHeaderText, Dictionary<string, string> dcColumnInfo)
         {
             // No group headers, widths or formats; only one header row of column captions is
@@ -305,7 +310,7 @@ namespace Garlavex.Framework.Common
             }
             else
             {
-                customStyle.Alignment = new[] { "Int16", "Int32", "Int64", "Byte", "Decimal", "Double" }.Contains(type) ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+                customStyle.Alignment = NumericTypes.Contains(type) ? HorizontalAlignment.Right : HorizontalAlignment.Left;
             }
 
             string formatValue = string.Empty;
